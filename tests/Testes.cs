@@ -298,8 +298,7 @@ namespace Alvorio.Testes
         {
             Form f = NovoLauncher(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'), File.ReadAllBytes(manifesto), servidor);
             IntPtr h = f.Handle;
-            bool trocou = false;
-            new Thread(delegate () { trocou = (bool)Chamar(f, "AutoAtualizar"); }) { IsBackground = true }.Start();
+            new Thread(delegate () { Chamar(f, "AutoAtualizar"); }) { IsBackground = true }.Start();
             Esperar(delegate { return false; }, 60000);
             return 2;
         }
@@ -321,24 +320,44 @@ namespace Alvorio.Testes
 
         // -------- window parts --------
 
+        /// <summary>Clicks "Configurações" on the launcher; the open dialog is handed to usar, as a user would use it.</summary>
+        static void Configurar(Form launcher, Action<Form> usar)
+        {
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
+            t.Tick += delegate
+            {
+                Form c = Application.OpenForms.Cast<Form>().FirstOrDefault(delegate (Form x) { return x.GetType().Name == "FormConfig"; });
+                if (c != null) { t.Stop(); usar(c); }
+            };
+            t.Start();
+            ((Button)Ler(launcher, "bConfig")).PerformClick();
+            Confirmar(!t.Enabled, "o diálogo não abriu");
+        }
+
         public static void FormConfig_SalvaOQueMudouEMantemOResto()
         {
             string pasta = Temp(), cfg = Path.Combine(pasta, "Alvorio.cfg");
             File.WriteAllText(cfg, "WIDTH 800\nMUSIC_VOLUME 0.5\nHEIGHT 600\nWINDOWED 0\n");
-            using (Form c = (Form)Activator.CreateInstance(Tipo("FormConfig"), pasta))
+            Form f = NovoLauncher(pasta, null, null);
+            f.Show();
+            string lida = null;
+            Configurar(f, delegate (Form c)
             {
                 ComboBox res = c.Controls.OfType<ComboBox>().First();
-                Confirmar((string)res.SelectedItem == "800x600", "resolução lida: " + res.SelectedItem);
-                c.Shown += delegate { res.SelectedItem = "1280x720"; c.Controls.OfType<CheckBox>().First().Checked = true; c.Controls.OfType<Button>().First(delegate (Button b) { return b.Text == "OK"; }).PerformClick(); };
-                c.ShowDialog();
-            }
+                lida = (string)res.SelectedItem;
+                res.SelectedItem = "1280x720";
+                c.Controls.OfType<CheckBox>().First().Checked = true;
+                c.Controls.OfType<Button>().First(delegate (Button b) { return b.Text == "OK"; }).PerformClick();
+            });
+            Confirmar(lida == "800x600", "resolução lida: " + lida);
             Confirmar(File.ReadAllText(cfg).Replace("\r", "") == "WIDTH 1280\nMUSIC_VOLUME 0.5\nHEIGHT 720\nWINDOWED 1\n", "salvo: " + File.ReadAllText(cfg));
-            using (Form c = (Form)Activator.CreateInstance(Tipo("FormConfig"), pasta))
+            Configurar(f, delegate (Form c)
             {
-                c.Shown += delegate { c.Controls.OfType<CheckBox>().First().Checked = false; c.Controls.OfType<Button>().First(delegate (Button b) { return b.Text == "Cancelar"; }).PerformClick(); };
-                c.ShowDialog();
-            }
+                c.Controls.OfType<CheckBox>().First().Checked = false;
+                c.Controls.OfType<Button>().First(delegate (Button b) { return b.Text == "Cancelar"; }).PerformClick();
+            });
             Confirmar(File.ReadAllText(cfg).Contains("WINDOWED 1"), "Cancelar gravou");
+            f.Dispose();
         }
 
         // -------- game start and protection --------
