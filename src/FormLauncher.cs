@@ -93,8 +93,9 @@ namespace Alvorio
         IntPtr job = IntPtr.Zero;
         FileSystemWatcher vigia;
         /// <summary>
-        /// Written by watcher callbacks on pool threads and read and cleared by the UI timer; only
-        /// the most recent path between two ticks is reported.
+        /// Written by watcher callbacks on pool threads and read and cleared by the UI timer, or
+        /// by AbrirJogo when no client is open; only the most recent path between two ticks is
+        /// reported.
         /// </summary>
         volatile string violacaoArquivo;
         /// <summary>
@@ -219,7 +220,9 @@ namespace Alvorio
         }
         void AbrirSite()
         {
-            string url = man != null ? man.Site : "https://site.example";
+            // Read once, since a pass on the worker thread may set the field to null meanwhile.
+            Manifesto m = man;
+            string url = m != null ? m.Site : "https://site.example";
             if (!url.StartsWith("https://")) return;
             try { Process.Start(url); } catch { }
         }
@@ -360,10 +363,12 @@ namespace Alvorio
             }
 
             // Rebuilt on every pass; entries with unsafe paths never enter the index, so files at
-            // those paths are treated as foreign.
-            porCaminho.Clear();
+            // those paths are treated as foreign. The new index is filled aside and then swapped
+            // in, since the monitor and the watcher read it while a pass runs.
+            Dictionary<string, EntradaArquivo> novoIndice = new Dictionary<string, EntradaArquivo>(StringComparer.OrdinalIgnoreCase);
             foreach (EntradaArquivo a in man.Arquivos)
-                if (Util.CaminhoSeguro(a.Caminho)) porCaminho[a.Caminho] = a;
+                if (Util.CaminhoSeguro(a.Caminho)) novoIndice[a.Caminho] = a;
+            porCaminho = novoIndice;
 
             UI(delegate
             {
@@ -590,10 +595,16 @@ namespace Alvorio
                     }
 
                     // 2) descompacta em arquivo temporário e confere o hash
-                    using (FileStream fs = File.OpenRead(part))
-                    using (GZipStream gz = new GZipStream(fs, CompressionMode.Decompress))
-                    using (FileStream outp = File.Create(novo))
-                        gz.CopyTo(outp, 1048576);
+                    // Broken compressed data deletes the partial file, so the next attempt
+                    // downloads it again instead of unpacking the same bytes.
+                    try
+                    {
+                        using (FileStream fs = File.OpenRead(part))
+                        using (GZipStream gz = new GZipStream(fs, CompressionMode.Decompress))
+                        using (FileStream outp = File.Create(novo))
+                            gz.CopyTo(outp, 1048576);
+                    }
+                    catch { File.Delete(part); throw; }
                     // The hash is taken on the unpacked file; on a mismatch both temp files are
                     // deleted, so the next attempt starts from zero.
                     string hash = Util.Sha256Arquivo(novo);
@@ -829,6 +840,9 @@ namespace Alvorio
         {
             LimparJogos();
             if (jogos.Count >= MaxClientes) return;
+            // With no client open, a change flagged since the last session came from the pass
+            // that has just checked the files, so it is not held against the new client.
+            if (jogos.Count == 0) violacaoArquivo = null;
             string cente = Path.Combine(Pasta, "Alvorio.bin");
             try
             {
@@ -1012,6 +1026,9 @@ namespace Alvorio
         /// </summary>
         string ProcurarCheat(List<Process> jogosAbertos)
         {
+            // A local copy, since a pass on the worker thread sets the field to null while it
+            // loads the manifest again.
+            Manifesto man = this.man;
             if (man == null) return null;
             foreach (Process p in Process.GetProcesses())
             {

@@ -271,6 +271,11 @@ namespace Alvorio.Testes
             Chamar(f, "BaixarArquivo", a, new Action<long>(delegate (long n) { prog.Add(n); }));
             Confirmar(prog.Count > 0 && prog[0] > gz.Length / 2 && prog.Last() == gz.Length, "não continuou: " + string.Join(",", prog));
             Confirmar(Sha(File.ReadAllBytes(Path.Combine(pasta, "pack/grande.epk"))) == Sha(dados) && !File.Exists(Path.Combine(pasta, "temp_v2", Sha(dados) + ".gz.part")), "arquivo não instalado");
+            // A partial file of full size whose data is broken is fetched again on the next attempt.
+            File.Delete(Path.Combine(pasta, "pack/grande.epk"));
+            File.WriteAllBytes(Path.Combine(pasta, "temp_v2", Sha(dados) + ".gz.part"), new byte[gz.Length]);
+            Chamar(f, "BaixarArquivo", a, new Action<long>(delegate { }));
+            Confirmar(Sha(File.ReadAllBytes(Path.Combine(pasta, "pack/grande.epk"))) == Sha(dados), "o .gz.part estragado não foi baixado de novo");
             f.Dispose();
         }
 
@@ -376,9 +381,21 @@ namespace Alvorio.Testes
         {
             string pasta;
             Form f = LauncherComJogo("", out pasta);
+            // After a session ends, a pass quarantines a file under pack/; the next client is not closed for it.
+            Jogos(f)[0].Kill();
+            Jogos(f)[0].WaitForExit();
+            Chamar(f, "Monitorar");
+            Escrever(pasta, "pack/estranho.eix", "x");
+            Chamar(f, "Quarentena", Path.Combine(pasta, "pack/estranho.eix"), "estranho");
+            Esperar(delegate { return Ler(f, "violacaoArquivo") != null; }, 5000);
+            Chamar(f, "AbrirJogo");
             Process p = Jogos(f)[0];
-            File.AppendAllText(Path.Combine(pasta, "pack/root.eix"), "trapaça");
             System.Windows.Forms.Timer r = Responder("OK");
+            Chamar(f, "Monitorar");
+            r.Stop();
+            Confirmar(!p.HasExited, "o cliente novo foi fechado por uma mudança de antes dele");
+            File.AppendAllText(Path.Combine(pasta, "pack/root.eix"), "trapaça");
+            r = Responder("OK");
             Confirmar(Esperar(delegate { return p.HasExited && f.Visible && !r.Enabled; }, 15000), "o cliente continua aberto depois da mudança em pack/");
             Fechar(f);
         }
