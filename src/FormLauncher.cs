@@ -116,14 +116,14 @@ namespace Alvorio
                 string fdono = Path.Combine(Pasta, "MODO_DONO_NAO_DISTRIBUIR.txt");
                 if (File.Exists(fdono))
                 {
-                    string asd = null;
+                    string assinatura = null;
                     // Substring(11) drops exactly the 11 characters of "ASSINATURA:"; only the
                     // first such line is used.
                     foreach (string l in File.ReadAllLines(fdono))
-                        if (l.StartsWith("ASSINATURA:")) { asd = l.Substring(11).Trim(); break; }
-                    if (asd != null)
+                        if (l.StartsWith("ASSINATURA:")) { assinatura = l.Substring(11).Trim(); break; }
+                    if (assinatura != null)
                         ModoDono = Util.VerificarAssinatura(Encoding.UTF8.GetBytes(Util.IdDoPc() + "|" + Pasta.ToLowerInvariant()),
-                            Convert.FromBase64String(asd),
+                            Convert.FromBase64String(assinatura),
                             "<RSAKeyValue><Modulus>9YjnzW4468e3ppfub2QPw/WdfvEwfOrlwrdYHjS4TFQqDljruvP5lGhGks5QNqDtAli+LmYVWP/w5h9DBwWViN13bjG8NkLeI9yKhycPF4Yoq1z3LwesDq0UBOn8b1fcoKonOamjx//B08u9rJapQBTI7PJblUk3z4XZk0Xn8fUoI+nxRMUyWRz0J4P0vA/jdGzXAtodF6ea+Zy9UEDY38OHHnccZj0h9q3wa2pA9EuqF1vTVjsD2vq7Y4agdKbmBfu+RDGlbpL5mPtJHOadH1gjwtDoXNXhr3RYgjy16weh6Pd4kzS7zRVgBUg2xO2xmVhfrap8SvjXDG6O7VQ8q5KJY04RAY+/w40YRY2GfrUp9oNjHxOURGwNEsBvvxaeYef7PHcYC+8q7yqn6BeE3zPCAgmKk2/XP5QPtynk81xxAgp/29HZ8SgKUN2VO54qqTz7VSOpBReGO2LurotVvrPvynb/MLiAOie0L4ZIPQC4y5NUA2GEaaYv/cLeZGnV</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>");
                 }
             }
@@ -411,14 +411,14 @@ namespace Alvorio
                 foreach (EntradaArquivo a in baixar)
                 {
                     i++;
-                    // base0 holds the bytes finished before this file, so the callback reports a
-                    // running total; for example, after a 10 MB file, a callback with n = 3 MB
+                    // feitoAntes holds the bytes finished before this file, so the callback reports
+                    // a running total; for example, after a 10 MB file, a callback with n = 3 MB
                     // sets feito to 13 MB.
-                    long base0 = feito;
+                    long feitoAntes = feito;
                     string nome = a.Caminho;
                     BaixarArquivo(a, delegate (long n)
                     {
-                        feito = base0 + n;
+                        feito = feitoAntes + n;
                         // The elapsed time is floored at half a second, so the first callbacks
                         // cannot show an absurd speed.
                         double v = Math.Max(0.5, sw.Elapsed.TotalSeconds);
@@ -428,7 +428,7 @@ namespace Alvorio
                     });
                     // After each file, the total jumps to the full compressed size, even when part
                     // of it came from an earlier resumed download.
-                    feito = base0 + a.TamanhoGz;
+                    feito = feitoAntes + a.TamanhoGz;
                 }
                 // The cache is saved before the re-check, so hashes computed during download
                 // survive even if the re-check fails.
@@ -843,7 +843,7 @@ namespace Alvorio
             // With no client open, a change flagged since the last session came from the pass
             // that has just checked the files, so it is not held against the new client.
             if (jogos.Count == 0) violacaoArquivo = null;
-            string cente = Path.Combine(Pasta, "Alvorio.bin");
+            string cliente = Path.Combine(Pasta, "Alvorio.bin");
             try
             {
                 // Created once and kept, so all clients share the same kill-on-close job.
@@ -853,7 +853,7 @@ namespace Alvorio
                 {
                     // Starting without the shell gives a process handle that can be put in the
                     // job.
-                    p = Process.Start(new ProcessStartInfo(cente) { WorkingDirectory = Pasta, UseShellExecute = false });
+                    p = Process.Start(new ProcessStartInfo(cliente) { WorkingDirectory = Pasta, UseShellExecute = false });
                     Nativo.AssignProcessToJobObject(job, p.Handle);
                 }
                 catch (Win32Exception ex)
@@ -862,7 +862,7 @@ namespace Alvorio
                     // retried elevated through the shell, and every other error goes to the outer
                     // catch.
                     if (ex.NativeErrorCode != 740) throw;
-                    p = Process.Start(new ProcessStartInfo(cente) { WorkingDirectory = Pasta, UseShellExecute = true, Verb = "runas" });
+                    p = Process.Start(new ProcessStartInfo(cliente) { WorkingDirectory = Pasta, UseShellExecute = true, Verb = "runas" });
                     // Adding the elevated process to the job may fail; the client is still tracked
                     // and monitored.
                     try { Nativo.AssignProcessToJobObject(job, p.Handle); } catch { }
@@ -1003,10 +1003,10 @@ namespace Alvorio
 
                     // processo do jogo dentro do job do launcher (filho do jogo): reconhece e deixa rodar;
                     // processo alheio é fechado
-                    bool everyJob = false;
+                    bool dentroDoJob = false;
                     // A process is adopted only when the job query succeeds and reports it inside
                     // the job; adopting it puts it under the module and debugger checks too.
-                    if (job != IntPtr.Zero && Nativo.IsProcessInJob(p.Handle, job, out everyJob) && everyJob)
+                    if (job != IntPtr.Zero && Nativo.IsProcessInJob(p.Handle, job, out dentroDoJob) && dentroDoJob)
                     {
                         jogos.Add(p); ids.Add(p.Id);
                         Log("Processo filho do jogo reconhecido pid " + p.Id);
@@ -1075,9 +1075,9 @@ namespace Alvorio
                         foreach (ProcessModule m in p.Modules)
                         {
                             string cam = m.FileName;
-                            string base0 = Path.GetFileName(cam).ToLowerInvariant();
+                            string nomeModulo = Path.GetFileName(cam).ToLowerInvariant();
                             foreach (string b in man.ModulosBloqueados)
-                                if (base0.Contains(b)) return "módulo proibido injetado no jogo: " + base0;
+                                if (nomeModulo.Contains(b)) return "módulo proibido injetado no jogo: " + nomeModulo;
                             // A module loaded from inside the game folder must be a manifest
                             // entry, unless owner mode is on.
                             if (cam.StartsWith(Pasta + "\\", StringComparison.OrdinalIgnoreCase))
