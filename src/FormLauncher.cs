@@ -246,8 +246,7 @@ namespace Alvorio
             LimparJogos();
             if (jogos.Count > 0)
             {
-                DialogResult r = MessageBox.Show("O jogo está aberto. Fechar o launcher também fecha o jogo.\n\nFechar mesmo assim?", "Alvorio", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
-                if (r != DialogResult.Yes)
+                if (MessageBox.Show("O jogo está aberto. Fechar o launcher também fecha o jogo.\n\nFechar mesmo assim?", "Alvorio", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
                 {
                     e.Cancel = true;
                     return;
@@ -378,8 +377,7 @@ namespace Alvorio
 
             // Self-update comes before any cleanup or download; when it swaps the executable, the
             // process exits from the UI thread shortly after.
-            bool mudouLauncher = AutoAtualizar();
-            if (mudouLauncher) return false; // o launcher reiniciou; nada além do download do launcher
+            if (AutoAtualizar()) return false; // o launcher reiniciou; nada além do download do launcher
             if (!ModoDono)
             {
                 // 1) nominais que o manifesto manda apagar
@@ -415,15 +413,13 @@ namespace Alvorio
                     // a running total; for example, after a 10 MB file, a callback with n = 3 MB
                     // sets feito to 13 MB.
                     long feitoAntes = feito;
-                    string nome = a.Caminho;
                     BaixarArquivo(a, delegate (long n)
                     {
                         feito = feitoAntes + n;
                         // The elapsed time is floored at half a second, so the first callbacks
                         // cannot show an absurd speed.
-                        double v = Math.Max(0.5, sw.Elapsed.TotalSeconds);
-                        double vel = feito / v;
-                        Status("Baixando atualização (" + i + " de " + baixar.Count + ")...", nome + "  -  " + MB(feito) + " de " + MB(total) + "  (" + MB((long)vel) + "/s)");
+                        double vel = feito / Math.Max(0.5, sw.Elapsed.TotalSeconds);
+                        Status("Baixando atualização (" + i + " de " + baixar.Count + ")...", a.Caminho + "  -  " + MB(feito) + " de " + MB(total) + "  (" + MB((long)vel) + "/s)");
                         UI(delegate { barra.Valor = total > 0 ? (double)feito / total : 1; });
                     });
                     // After each file, the total jumps to the full compressed size, even when part
@@ -449,7 +445,7 @@ namespace Alvorio
         }
 
         /// <summary>
-        /// Megabytes with one decimal: 5242880 bytes gives 10-based "5.0 MB" (5242880 / 1048576 =
+        /// Megabytes with one decimal: 5242880 bytes gives "5.0 MB" (5242880 / 1048576 =
         /// 5.0).
         /// </summary>
         static string MB(long b) { return (b / 1048576.0).ToString("0.0") + " MB"; }
@@ -729,7 +725,7 @@ namespace Alvorio
         }
 
         /// <summary>
-        /// Moves the file to _quarantena/&lt;timestamp&gt;/&lt;relative path&gt;.bloqueado, keeping
+        /// Moves the file to _quarentena/&lt;timestamp&gt;/&lt;relative path&gt;.bloqueado, keeping
         /// the folder layout; any failure is only logged and the file stays where it was.
         /// </summary>
         void Quarentena(string f, string motivo)
