@@ -301,7 +301,7 @@ namespace Alvorio
             req.Timeout = 15000;
             req.ReadWriteTimeout = 30000;
             req.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-            using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
+            using (WebResponse resp = req.GetResponse())
             using (Stream st = resp.GetResponseStream())
             using (MemoryStream ms = new MemoryStream())
             {
@@ -899,12 +899,12 @@ namespace Alvorio
             vigia = new FileSystemWatcher(Pasta);
             vigia.IncludeSubdirectories = true;
             vigia.NotifyFilter = NotifyFilters.FileName | NotifyFilters.Size | NotifyFilters.LastWrite;
-            vigia.Changed += new FileSystemEventHandler(delegate (object s, FileSystemEventArgs e) { AvaliarMudanca(e.FullPath); });
-            vigia.Created += new FileSystemEventHandler(delegate (object s, FileSystemEventArgs e) { AvaliarMudanca(e.FullPath); });
-            vigia.Deleted += new FileSystemEventHandler(delegate (object s, FileSystemEventArgs e) { AvaliarMudanca(e.FullPath); });
+            vigia.Changed += delegate (object s, FileSystemEventArgs e) { AvaliarMudanca(e.FullPath); };
+            vigia.Created += delegate (object s, FileSystemEventArgs e) { AvaliarMudanca(e.FullPath); };
+            vigia.Deleted += delegate (object s, FileSystemEventArgs e) { AvaliarMudanca(e.FullPath); };
             // A rename is judged under both the new and the old name, so renaming a protected file
             // away is caught as well.
-            vigia.Renamed += new RenamedEventHandler(delegate (object s, RenamedEventArgs e) { AvaliarMudanca(e.FullPath); AvaliarMudanca(e.OldFullPath); });
+            vigia.Renamed += delegate (object s, RenamedEventArgs e) { AvaliarMudanca(e.FullPath); AvaliarMudanca(e.OldFullPath); };
             vigia.EnableRaisingEvents = true;
         }
         /// <summary>
