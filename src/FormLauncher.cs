@@ -116,14 +116,14 @@ namespace Alvorio
                 string fdono = Path.Combine(Pasta, "MODO_DONO_NAO_DISTRIBUIR.txt");
                 if (File.Exists(fdono))
                 {
-                    string assinatura = null;
+                    string asd = null;
                     // Substring(11) drops exactly the 11 characters of "ASSINATURA:"; only the
                     // first such line is used.
                     foreach (string l in File.ReadAllLines(fdono))
-                        if (l.StartsWith("ASSINATURA:")) { assinatura = l.Substring(11).Trim(); break; }
-                    if (assinatura != null)
+                        if (l.StartsWith("ASSINATURA:")) { asd = l.Substring(11).Trim(); break; }
+                    if (asd != null)
                         ModoDono = Util.VerificarAssinatura(Encoding.UTF8.GetBytes(Util.IdDoPc() + "|" + Pasta.ToLowerInvariant()),
-                            Convert.FromBase64String(assinatura),
+                            Convert.FromBase64String(asd),
                             "<RSAKeyValue><Modulus>9YjnzW4468e3ppfub2QPw/WdfvEwfOrlwrdYHjS4TFQqDljruvP5lGhGks5QNqDtAli+LmYVWP/w5h9DBwWViN13bjG8NkLeI9yKhycPF4Yoq1z3LwesDq0UBOn8b1fcoKonOamjx//B08u9rJapQBTI7PJblUk3z4XZk0Xn8fUoI+nxRMUyWRz0J4P0vA/jdGzXAtodF6ea+Zy9UEDY38OHHnccZj0h9q3wa2pA9EuqF1vTVjsD2vq7Y4agdKbmBfu+RDGlbpL5mPtJHOadH1gjwtDoXNXhr3RYgjy16weh6Pd4kzS7zRVgBUg2xO2xmVhfrap8SvjXDG6O7VQ8q5KJY04RAY+/w40YRY2GfrUp9oNjHxOURGwNEsBvvxaeYef7PHcYC+8q7yqn6BeE3zPCAgmKk2/XP5QPtynk81xxAgp/29HZ8SgKUN2VO54qqTz7VSOpBReGO2LurotVvrPvynb/MLiAOie0L4ZIPQC4y5NUA2GEaaYv/cLeZGnV</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>");
                 }
             }
